@@ -1,0 +1,7 @@
+namespace Belbeza.Helper
+{
+    public class Dictionary<T>
+    {
+
+    }
+}

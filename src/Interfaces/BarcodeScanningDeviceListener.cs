@@ -1,0 +1,7 @@
+namespace Belbeza.Interfaces
+{
+    public interface BarcodeScanningDeviceListener
+    {
+        void OnBarcodeScan(string barcode);
+    }
+}

@@ -1,0 +1,9 @@
+using Belbeza.Utils;
+
+namespace Belbeza.Interfaces
+{
+    public interface RfidReaderDeviceListener
+    {
+        void OnRfidTagRead(RfidTagData data);
+    }
+}

@@ -1,0 +1,16 @@
+using Android.App;
+using Android.Runtime;
+
+namespace Belbeza
+{
+    [Application(UsesCleartextTraffic = true)]
+    public class MainApplication : MauiApplication
+    {
+        public MainApplication(IntPtr handle, JniHandleOwnership ownership)
+            : base(handle, ownership)
+        {
+        }
+
+        protected override MauiApp CreateMauiApp() => MauiProgram.CreateMauiApp();
+    }
+}

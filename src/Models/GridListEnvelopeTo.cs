@@ -1,0 +1,10 @@
+namespace Belbeza.Models
+{
+    public class GridListEnvelopeTo
+    {
+        public int totalCount { get; set; }
+        public bool success { get; set; }
+        public string ServerDateTime { get; set; }
+
+    }
+}

@@ -1,0 +1,9 @@
+namespace Belbeza.Repositories;
+class BelbezaRepository : RestApiClient
+{
+    public BelbezaRepository()
+    { 
+         
+    }
+    
+}

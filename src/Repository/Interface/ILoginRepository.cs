@@ -1,0 +1,9 @@
+using Belbeza.Models;
+
+namespace Belbeza.Repository.Interface
+{
+    public interface ILoginRepository
+    {
+        Task<List<Login>> GetUserList();
+    }
+}

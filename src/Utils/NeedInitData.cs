@@ -1,0 +1,7 @@
+namespace Belbeza.Utils
+{
+    public interface NeedInitData
+    {
+        void initData();
+    }
+}

@@ -1,0 +1,9 @@
+namespace Belbeza.Views;
+
+public partial class HeaderLogoView : ContentView
+{
+	public HeaderLogoView()
+	{
+		InitializeComponent();
+	}
+}
