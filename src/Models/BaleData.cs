@@ -521,6 +521,14 @@ namespace Belbeza.Models
         public const int CoreStatus_Cored = 3;
         #endregion
 
+        public enum CoreStatusEnum
+        {
+            NotStartedYet = CoreStatus_Scanned,
+            Queued = CoreStatus_Queued,
+            Sent = CoreStatus_Sent,
+            Validated = CoreStatus_Cored
+        }
+
         #region DB fields
         /// <summary>
         /// Auto-increment key. ScanCode is only indexed in this class, so the same tag can appear
@@ -951,6 +959,13 @@ namespace Belbeza.Models
     /// </summary>
     public class ScanTagData : BaleData, NeedInitData
     {
+        public enum TagStatusEnum
+        {
+            NotFetched = Status_NotFetched,
+            Exist = Status_Valid,
+            NotExist = Status_Invalid
+        }
+
         private string scanCode;
 
         /// <summary>

@@ -46,7 +46,7 @@ namespace Belbeza.Utils
             this.baleIdPrefix = "";
             this.baleIdPrefixName = "";
             this.baleTypeAndId = this.tagId;
-            RfidTagPrefix prefix = RfidTagPrefix.findPrefixByTagId(this.tagId);
+            RfidTagPrefix prefix = RfidTagPrefix.findPrefixByScanCode(this.tagId);
             if (prefix != null)
             {
                 this.baleIdPrefix = prefix.Code;
@@ -82,7 +82,7 @@ namespace Belbeza.Utils
             this.baleIdPrefix = "";
             this.baleIdPrefixName = "";
             this.baleTypeAndId = this.tagId;
-            RfidTagPrefix prefix = RfidTagPrefix.findPrefixByTagId(this.tagId);
+            RfidTagPrefix prefix = RfidTagPrefix.findPrefixByScanCode(this.tagId);
             if (prefix != null)
             {
                 this.baleIdPrefix = prefix.Code;

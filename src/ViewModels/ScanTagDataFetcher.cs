@@ -99,7 +99,7 @@ namespace Belbeza.ViewModels
 
             // Any response other than a JSON array yields an empty dictionary and no database
             // changes.
-            object output = HttpApiClient.getBaleDataByTagIdList(notFetchedTagList);
+            object output = HttpApiClient.getBaleDataByTagIdList(notFetchedTagList).GetAwaiter().GetResult();
             if (output is JArray)
             {
                 JArray tagArray = (JArray)output;
@@ -107,7 +107,7 @@ namespace Belbeza.ViewModels
                 for (int i = 0; i < nTags; ++i)
                 {
                     JObject oneJsonObj = (JObject)tagArray[i];
-                    string tagId = BaleData.getTagIdFromJson(oneJsonObj);
+                    string tagId = Models.BaleData.getTagIdFromJson(oneJsonObj);
                     // find scan tag by ScanCode
                     ScanTagData existTagData = ScanTagDataDb.findTagDataByScanCode(tagId);
                     // Server entries with no local row for their tag id are skipped.

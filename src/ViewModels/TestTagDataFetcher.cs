@@ -40,6 +40,7 @@ namespace Belbeza.ViewModels
                                                     while (!_cts.Token.IsCancellationRequested)
                                                     {
                                                         sendQueuedTagsToServer();
+                                                        retrieveSentTagsStatusFromServer();
 
                                                         // Cancelling during the delay ends the task as
                                                         // cancelled instead of running one more upload.

@@ -24,7 +24,7 @@ public partial class Dashboard : ContentPage
 
     private async void btnQuickScan_Tapped(object sender, EventArgs e)
     {
-        await Navigation.PushAsync(new NavigationPage(Result.openResultWindow(false)));
+        await Navigation.PushAsync(new NavigationPage(new QuicScan()));
     }
 
    

@@ -15,7 +15,7 @@ public partial class QuicScan : ContentPage,BarcodeScanningDeviceListener
 		InitializeComponent();
        
 
-        App.barcodeScanningDeviceListener = this;
+        App.barcodeScanDeviceListener = this;
         this.labTitle.Text = "Hi " + Microsoft.Maui.Storage.Preferences.Default.Get("userName", "");
 	
 	}

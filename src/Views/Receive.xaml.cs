@@ -1,7 +1,6 @@
 using Android.App;
 using Belbeza.Interfaces;
 using Belbeza.Models;
-using Belbeza.PrintService;
 using Belbeza.Repositories;
 namespace Belbeza.Views;
 
@@ -11,7 +10,7 @@ public partial class Receive : ContentPage, BarcodeScanningDeviceListener
     public Receive()
     {
         InitializeComponent();
-        App.barcodeScanningDeviceListener = this;
+        App.barcodeScanDeviceListener = this;
     }
 
 

@@ -11,7 +11,7 @@ namespace Belbeza.Repository.Rest
         {
             HttpClient Cl = new HttpClient();
             if (isTestMode)
-                Cl.BaseAddress = new Uri("http://192.168.31.132:45469/");
+                Cl.BaseAddress = new Uri(Preferences.Default.Get("serverUrl", "http://192.168.31.132:45469/"));
             else
                 Cl.BaseAddress = new Uri("https://go.example/");
 

@@ -1,0 +1,9 @@
+namespace Belbeza.Models
+{
+    /// <summary>
+    /// Base of the stored models.
+    /// </summary>
+    public class DbObject
+    {
+    }
+}
