@@ -62,12 +62,10 @@ namespace Belbeza.Utils
         }
 
         /// <summary>
-        /// Makes the prefix the default and keeps its code in Preferences.
+        /// Makes the prefix the default and keeps its code in Preferences (the caller moves the IsDefault flags).
         /// </summary>
         public static void changeDefaultPrefix(RfidTagPrefix prefix)
         {
-            foreach (RfidTagPrefix p in rfidPrefixList)
-                p.IsDefault = p == prefix;
             defaultRfidTagPrefix = prefix;
             Preferences.Default.Set(DefaultPrefixKey, prefix.Code);
         }
