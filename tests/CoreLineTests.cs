@@ -204,6 +204,11 @@ namespace Belbeza.Tests
                 Assert.Equal(4, CoreTagPage.viewModel.totalExtraCoreTagRequested);
                 Phone.Until(() => CoreTagPage.viewModel.TagDataList.Count(t => t.CoreStatus == CoreTagData.CoreStatus_Cored) == 2, 60);
 
+                // The rows the filter hides were queued too: they are sent and cored, and the reopened list shows none of them.
+                Phone.Until(() => CoreTagDataDb.getNotCoredTagDataList(false).Count == 0);
+                page = Reopen();
+                Assert.Equal(new[] { "E2000001AAA1", "E2000001AAA4" }, Rows().Select(t => t.ScanCode));
+
                 // Clear All Tags: list, database and coring line are empty.
                 List<CoreTagData> cored = Phone.Run(() => CoreTagDataDb.getTagDataListByCoreStatus(CoreTagData.CoreStatus_Cored, 10));
                 Assert.Equal(2, Assert.IsType<JArray>(HttpApiClient.retrieveTagStatusFromCoreLineServer(cored)).Count);

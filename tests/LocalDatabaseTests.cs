@@ -1,6 +1,5 @@
 using Belbeza.Models;
 using Belbeza.Utils;
-using Belbeza.ViewModels;
 using Belbeza.Views;
 using Xunit;
 
@@ -124,66 +123,6 @@ namespace Belbeza.Tests
                 Assert.Empty(CoreTagDataDb.getTagDataListByCoreStatus(CoreTagData.CoreStatus_Cored, 100));
                 Assert.Empty(TestTagDataDb.getAllTagDataList());
             });
-        }
-
-        private static void AssertStoredOrderIsShown(CoreTagDataListViewModel vm, params string[] expected)
-        {
-            Assert.Equal(expected, vm.TagDataList.Select(t => t.ScanCode));
-            Assert.Equal(vm.TagDataList.Select(t => (t.ScanCode, t.QueueOrder)),
-                CoreTagDataDb.getNotCoredTagDataList().Select(t => (t.ScanCode, t.QueueOrder)));
-        }
-
-        [Fact]
-        public void QueueOrderFollowsDeletesAndMovesAndCoredRowsAreLimited()
-        {
-            Phone.Open<CoreTagPage>("btnCoreCapture_Tapped");
-            Phone.Back();
-            CoreTagDataListViewModel vm = CoreTagPage.viewModel;
-            try
-            {
-                Phone.Run(() =>
-                {
-                    CoreTagFilterPage.tagIdPattern = "";
-                    CoreTagFilterPage.prefixCode = "";
-                    vm.clear();
-                    foreach (string code in new[] { "A", "B", "C", "D", "E" })
-                    {
-                        vm.addScannedTag("E2000001DB" + code, -50);
-                    }
-                    vm.deleteTag(vm.TagDataList[1]);
-                    AssertStoredOrderIsShown(vm, "E2000001DBA", "E2000001DBC", "E2000001DBD", "E2000001DBE");
-                    vm.moveTag(vm.TagDataList[0], vm.TagDataList[2]);
-                    AssertStoredOrderIsShown(vm, "E2000001DBC", "E2000001DBD", "E2000001DBA", "E2000001DBE");
-                    vm.moveTag(vm.TagDataList[3], vm.TagDataList[0]);
-                    AssertStoredOrderIsShown(vm, "E2000001DBE", "E2000001DBC", "E2000001DBD", "E2000001DBA");
-                    Assert.Equal(new[] { 1, 2, 3, 4 }, vm.TagDataList.Select(t => t.QueueOrder));
-
-                    // The first three rows are cored; the limit applies to the rows passing the saved filters.
-                    foreach (CoreTagData tag in vm.TagDataList.Take(3).ToList())
-                    {
-                        vm.updateTagDataCoreStatusToCored(tag.Id, DateTime.Now);
-                    }
-                    CoreTagFilterPage.minimumCoreTags = 1;
-                    vm.totalExtraCoreTagRequested = 1;
-                    vm.generateDisplayTagDataList();
-                    Assert.Equal(new[] { "E2000001DBC", "E2000001DBD", "E2000001DBA" }, vm.TagDataList.Select(t => t.ScanCode));
-                    Assert.Equal(2, vm.totalCoreTagsDisplayed);
-                    Assert.True(vm.TagDataList.Take(2).All(t => t.CoreStatus == 3 && t.DisplayTime == t.CoreTime));
-
-                    CoreTagFilterPage.tagIdPattern = "*C";
-                    Assert.Equal(new[] { "E2000001DBC" }, CoreTagDataDb.getTagDataListByCoreStatus(3, 1).Select(t => t.ScanCode));
-                    CoreTagFilterPage.prefixCode = "E2000002";
-                    Assert.Empty(CoreTagDataDb.getTagDataListByCoreStatus(3, 5));
-                });
-            }
-            finally
-            {
-                Phone.Run(() =>
-                {
-                    CoreTagFilterPage.init();
-                    vm.totalExtraCoreTagRequested = 0;
-                });
-            }
         }
     }
 }

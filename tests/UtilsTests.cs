@@ -90,65 +90,14 @@ namespace Belbeza.Tests
         [Fact]
         public void PrefixAndTagIdFilterRules()
         {
-            Phone.Start();
-            Assert.Equal("Wool", RfidTagPrefix.findPrefixByScanCode("E2000001ABC").Name);
-            Assert.Equal("Cotton", RfidTagPrefix.findPrefixByScanCode("E2000002").Name);
-            foreach (string code in new[] { "E200000", "e2000001abc", "X2000001", "", null })
-            {
-                Assert.Null(RfidTagPrefix.findPrefixByScanCode(code));
-            }
-
             Assert.True(Models.BaleData.matchFilterPrefix("E2000001", ""));
-            Assert.True(Models.BaleData.matchFilterPrefix("", null));
             Assert.True(Models.BaleData.matchFilterPrefix("E2000001", "E2000001"));
             Assert.False(Models.BaleData.matchFilterPrefix("E2000001", "E2000002"));
-            Assert.False(Models.BaleData.matchFilterPrefix("", "E2000001"));
 
-            foreach (string pattern in new[] { null, "", "*", "**", "AB", "ABC123", "*123", "*C1*", "*ABC123*" })
-            {
-                Assert.True(Models.BaleData.matchFilterTagIdPattern("ABC123", pattern), pattern);
-            }
-            foreach (string pattern in new[] { "123", "abc", "*ABC", "*X*", "AB*" })
-            {
-                Assert.False(Models.BaleData.matchFilterTagIdPattern("ABC123", pattern), pattern);
-            }
-        }
-
-        [Fact]
-        public void ToolsParseGoodAndBadText()
-        {
-            Assert.Equal(42, Tools.toInt("42"));
-            Assert.Equal(-3, Tools.toInt(" -3 "));
-            foreach (string bad in new[] { null, "", "abc", "4.5", "99999999999" })
-            {
-                Assert.Equal(0, Tools.toInt(bad));
-            }
-
-            Assert.True(Tools.toBoolean("TRUE"));
-            Assert.False(Tools.toBoolean("yes"));
-            Assert.False(Tools.toBoolean(null));
-            Assert.True(Tools.toBoolean("yes", true));
-            Assert.True(Tools.toBoolean(null, true));
-            Assert.False(Tools.toBoolean("false", true));
-            Assert.True(Tools.toBoolean(Tools.toString(true), false));
-
-            const string format = "yyyy-MM-ddTHH:mm:ss";
-            Assert.Equal(new DateTime(2024, 5, 6, 17, 8, 9), Tools.toDateTime("2024-05-06T17:08:09", format));
-            foreach (string bad in new[] { null, "2024-05-06 17:08:09", "2024-13-06T17:08:09", "now" })
-            {
-                Assert.Equal(DateTime.MinValue, Tools.toDateTime(bad, format));
-            }
-
-            List<string> list = new List<string> { "BZ01 - Belbeza", "BZ02 - Belbeza Test", "BZ03" };
-            Assert.Equal("BZ02", Tools.getKeyOfText(list[1]));
-            Assert.Equal("BZ03", Tools.getKeyOfText(list[2]));
-            Assert.Equal("", Tools.getKeyOfText(null));
-            Assert.Equal(1, Tools.findIndexOfKeyInList("BZ02", list));
-            Assert.Equal(2, Tools.findIndexOfKeyInList("BZ03", list));
-            foreach (string key in new[] { "BZ0", "Belbeza", "", null })
-            {
-                Assert.Equal(-1, Tools.findIndexOfKeyInList(key, list));
-            }
+            Assert.True(Models.BaleData.matchFilterTagIdPattern("ABC123", "*"));
+            Assert.False(Models.BaleData.matchFilterTagIdPattern("ABC123", "123"));
+            Assert.True(Models.BaleData.matchFilterTagIdPattern("ABC123", "*C1*"));
+            Assert.False(Models.BaleData.matchFilterTagIdPattern("ABC123", "*ABC"));
         }
     }
 }

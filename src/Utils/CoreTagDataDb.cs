@@ -72,12 +72,12 @@ namespace Belbeza.Utils
         }
 
         /// <summary>
-        /// Rows not cored yet, in queue order, that pass the filter.
+        /// Rows not cored yet, in queue order, that pass the filter unless filtered is false.
         /// </summary>
-        public static List<CoreTagData> getNotCoredTagDataList()
+        public static List<CoreTagData> getNotCoredTagDataList(bool filtered = true)
         {
-            return matchFilter(TagDatabase.query<CoreTagData>("select * from CoreTagData where CoreStatus <> ? order by QueueOrder", CoreTagData.CoreStatus_Cored))
-                .ToList();
+            List<CoreTagData> list = TagDatabase.query<CoreTagData>("select * from CoreTagData where CoreStatus <> ? order by QueueOrder", CoreTagData.CoreStatus_Cored);
+            return filtered ? matchFilter(list).ToList() : list;
         }
 
         public static void updateCoreStatusToSent(int id, DateTime time)

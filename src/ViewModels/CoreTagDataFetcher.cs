@@ -155,6 +155,8 @@ namespace Belbeza.ViewModels
                 int sequence = (int)item["sequence"];
                 if (list.Exists(t => t.Id == sequence))
                 {
+                    // The view model stores only the rows it lists; one the page's filter hides is stored here.
+                    CoreTagDataDb.updateCoreStatusToSent(sequence, DateTime.Now);
                     viewModel.updateTagDataCoreStatusToSent(sequence);
                     changed = true;
                 }
@@ -186,6 +188,7 @@ namespace Belbeza.ViewModels
                 if (list.Exists(t => t.Id == sequence))
                 {
                     DateTime timestamp = Tools.toDateTime((string)item["timestamp"], "yyyy-MM-ddTHH:mm:ss");
+                    CoreTagDataDb.updateCoreStatusToCored(sequence, timestamp);
                     viewModel.updateTagDataCoreStatusToCored(sequence, timestamp);
                     changed = true;
                 }
@@ -194,11 +197,11 @@ namespace Belbeza.ViewModels
         }
 
         /// <summary>
-        /// Stored rows not cored yet at the given stage, in queue order.
+        /// Stored rows not cored yet at the given stage, in queue order, those the page's filter hides included.
         /// </summary>
         private static List<CoreTagData> getNotCoredTagDataList(CoreTagData.CoreStatusEnum status)
         {
-            return CoreTagDataDb.getNotCoredTagDataList().Where(t => t.CoreStatus == (int)status).ToList();
+            return CoreTagDataDb.getNotCoredTagDataList(false).Where(t => t.CoreStatus == (int)status).ToList();
         }
     }
 }

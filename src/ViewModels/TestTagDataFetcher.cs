@@ -1,7 +1,8 @@
 /*
  * Runs the server side of the bale pairing workflow for TestTagDataListViewModel. startFetching
  * launches a background loop that every three seconds uploads tags in status 2 from the local
- * database and marks each acknowledged one as sent through the view model. stopFetching cancels
+ * database and marks each acknowledged one as sent through the view model, then asks the coring
+ * line about sent tags and moves the cored ones to status 4. stopFetching cancels
  * that loop through the shared token source. The two search methods clear the view model and
  * database, then fetch bale records on a worker thread, load them into the view model, pick a
  * default selection and refresh the page on the main thread. Server replies identify tags by a
