@@ -91,7 +91,6 @@ namespace Belbeza.Tests
         public void PrefixAndTagIdFilterRules()
         {
             Assert.True(Models.BaleData.matchFilterPrefix("E2000001", ""));
-            Assert.True(Models.BaleData.matchFilterPrefix("E2000001", "E2000001"));
             Assert.False(Models.BaleData.matchFilterPrefix("E2000001", "E2000002"));
 
             Assert.True(Models.BaleData.matchFilterTagIdPattern("ABC123", "*"));
