@@ -102,7 +102,7 @@ namespace Belbeza
                 else
                 {
                     var barcode = intent.GetStringExtra("Decoder_Data");
-                    barcode = barcode == null ? "Start" : barcode;
+                    barcode = barcode == null ? string.Empty : barcode;
                     barcode = barcode.Replace("\n", "");
 
                     if (!Tools.isEmpty(barcode))

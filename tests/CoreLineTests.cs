@@ -111,6 +111,7 @@ namespace Belbeza.Tests
 
                 // Deleted (no confirmation): the list and the stored queue order close the gap.
                 Phone.Call(page, "btnDeleteImageButton_Clicked", Sender(b));
+                Phone.Call(page, "btnDeleteImageButton_Clicked", Sender(b));
                 string[] order = { "E2000001000101", "E2000002000201", "E2000001C0RE03" };
                 Assert.Equal(order, Rows().Select(t => t.ScanCode));
                 Assert.Equal(Rows().Select(t => (t.ScanCode, t.QueueOrder)), Phone.Run(() => CoreTagDataDb.getNotCoredTagDataList()).Select(t => (t.ScanCode, t.QueueOrder)));
@@ -150,6 +151,13 @@ namespace Belbeza.Tests
                 Assert.Equal(3, Rows().Count);
                 Phone.Call(page, "lstTagData_Scrolled", null, new ItemsViewScrolledEventArgs { FirstVisibleItemIndex = 0, LastVisibleItemIndex = 2, VerticalDelta = -20 });
                 Assert.Equal(order.Skip(1), Rows().Select(t => t.ScanCode));
+
+                // Cleared after a pull: a new scan stays listed when the list is scrolled up.
+                Pull(page);
+                ClearAllTags(page);
+                Phone.Rfid("E2000001000101", -40);
+                Phone.Call(page, "lstTagData_Scrolled", null, new ItemsViewScrolledEventArgs { FirstVisibleItemIndex = 0, LastVisibleItemIndex = 0, VerticalDelta = -20 });
+                Assert.Single(Rows());
             }
             finally
             {
@@ -183,6 +191,14 @@ namespace Belbeza.Tests
                     Assert.Equal(4, Phone.Get<SliderTextView>(filter, "sldCoreTagPageSize").Value);
                 });
                 Phone.Back();
+
+                // A kept prefix that is no longer offered saves as all prefixes.
+                Preferences.Default.Set("rfidCoreFilterPrefixCode", "E2000009");
+                page = Reopen();
+                Phone.Call(OpenFilter(page), "btnSave_Clicked");
+                Phone.Until(() => Phone.Page == page);
+                Assert.Equal("", CoreTagFilterPage.prefixCode);
+                Save(page, confirming);
 
                 // Used: queue all and delete wait for a confirmation; the reopened list follows tag id and prefix.
                 foreach (string code in new[] { "E2000001AAA1", "E2000002AAA2", "E2000001BBB3" })

@@ -165,6 +165,20 @@ namespace Belbeza.Tests
             return (HomePage)Page;
         }
 
+        /// <summary>Goes back to Home while the page's fetch loop waits for the database in a round, then taps the tile again.</summary>
+        public static T ReopenMidRound<T>(string homeHandler) where T : Page
+        {
+            object dbLock = typeof(Belbeza.Utils.TagDatabase).GetField("dbLock", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            lock (dbLock)
+            {
+                Thread.Sleep(3500);
+                Back();
+                Call(Page, homeHandler);
+                Until(() => Page is T);
+            }
+            return (T)Page;
+        }
+
         /// <summary>Logs in and taps a tile of the Home page; returns the page it opens.</summary>
         public static T Open<T>(string homeHandler) where T : Page
         {

@@ -1,5 +1,6 @@
 using Belbeza.Models;
 using Belbeza.Utils;
+using Belbeza.ViewModels;
 using Belbeza.Views;
 using Xunit;
 
@@ -29,9 +30,12 @@ namespace Belbeza.Tests
         public void ReceiveFindsPairsAndQueuesBales()
         {
             TestTagPage page = Phone.Open<TestTagPage>("btnReceive_Tapped");
+            bool offMainThread = false;
+            Phone.Run(() => TestTagPage.viewModel.TagDataList.CollectionChanged += (s, e) => offMainThread |= !MainThread.IsMainThread);
 
             search(page, "txtSearchByIrn", "btnSearchByIrn_Clicked", "IRN1001");
             Phone.Until(() => TestTagPage.viewModel.totalTags == 6 && TestTagPage.viewModel.SelectedTagData?.bd_no == "B1001-05");
+            Assert.False(offMainThread);
             Assert.All(rows, t => Assert.Equal("IRN1001", t.lh_refno));
             Assert.True(row("B1001-05").IsSelected);
             Phone.Until(() => Phone.Get<Label>(page, "labTitle").Text.StartsWith("6 bales"));
@@ -43,6 +47,11 @@ namespace Belbeza.Tests
 
             Phone.Barcode("000906");
             Assert.Equal(RfidTagPrefix.defaultRfidTagPrefix.Code + "000906", row("B1001-06").bd_ebid);
+
+            // Left and opened again while a fetch round waits: the first page's loop ends.
+            Task loop = Phone.Get<Task>(Phone.Get<TestTagDataFetcher>(TestTagPage.viewModel, "dataFetcher"), "_backgroundTask");
+            page = Phone.ReopenMidRound<TestTagPage>("btnReceive_Tapped");
+            Phone.Until(() => loop.IsCompleted, 10);
 
             Phone.Run(() => Phone.Get<Switch>(page, "chkConfirmQueue").IsToggled = false);
             Phone.Call(page, "btnQueueTagList_Clicked");

@@ -2,6 +2,7 @@ using Belbeza.Models;
 using Belbeza.Repositories;
 using Belbeza.Repository.Sql;
 using Belbeza.Utils;
+using Belbeza.ViewModels;
 using Belbeza.Views;
 using Microsoft.EntityFrameworkCore;
 using Newtonsoft.Json.Linq;
@@ -52,6 +53,7 @@ namespace Belbeza.Tests
                 Phone.Call(page, "Button_Clicked");
                 Phone.Until(() => Phone.Page is HomePage);
                 Assert.Equal("Hi admin", Phone.Run(() => Phone.Get<Label>(Phone.Page, "lblTitle").Text));
+                Assert.False(Preferences.Default.ContainsKey("pwd"));
                 Phone.Call(Phone.Page, "btnLogout_Tapped");
                 Phone.Until(() => Phone.Page is LoginPage);
                 page = (LoginPage)Phone.Page;
@@ -74,6 +76,11 @@ namespace Belbeza.Tests
             Assert.Equal("B1001-01", known.bd_no);
             Assert.Equal("Merino wool 19 micron", known.bh_descp);
             Phone.Until(() => Phone.Get<Label>(page, "labTitle").Text.StartsWith("2 tags 1 verified"));
+
+            // Left and opened again while a fetch round waits: the first page's loop ends.
+            Task loop = Phone.Get<Task>(Phone.Get<ScanTagDataFetcher>(ScanTagPage.viewModel, "dataFetcher"), "_backgroundTask");
+            Phone.ReopenMidRound<ScanTagPage>("btnSearchTag_Tapped");
+            Phone.Until(() => loop.IsCompleted, 10);
 
             Phone.Until(() => ScanTagDataDb.findTagDataByScanCode("E2000002999999").Status == 2);
             Assert.DoesNotContain("E2000002999999", Phone.Run(() => ScanTagDataDb.getNotFetchedTagCodeList()));

@@ -1,3 +1,4 @@
+using Belbeza.Repository.Exceptions;
 using Belbeza.Utils;
 using Belbeza.Views;
 using Xunit;
@@ -15,6 +16,17 @@ namespace Belbeza.Tests
                 Phone.Get<Picker>(page, "cbxPrefixList").SelectedIndex = prefix;
                 Phone.Get<Picker>(page, "cbxRfidReaderList").SelectedIndex = reader;
             });
+        }
+
+        [Fact]
+        public void MergedValidationErrorsKeepOnePerProperty()
+        {
+            ValidationErrorException first = new ValidationErrorException(), second = new ValidationErrorException();
+            first.AddValidationError("Name", "required");
+            second.AddValidationError("Name", "too long");
+            second.AddValidationError("Code", "required");
+            first.Add(second);
+            Assert.Equal(new[] { ("Name", "required"), ("Code", "required") }, first.GetValidationErrors().Select(e => (e.propertyName, e.errorMessage)));
         }
 
         [Fact]

@@ -43,7 +43,7 @@ public class RestApiClient : BindableBase
 
             Preferences.Default.Set("authToken", result.authToken);
             Preferences.Default.Set("userName", username);
-            Preferences.Default.Set("pwd", password);
+            await SecureStorage.Default.SetAsync("pwd", password);
             Preferences.Default.Set("loginRecNo", result.recNo);
 
         }

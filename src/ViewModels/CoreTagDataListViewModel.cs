@@ -44,7 +44,8 @@ namespace Belbeza.ViewModels
         /// </summary>
         public int totalExtraCoreTagRequested;
         /// <summary>
-        /// Validated rows loaded by the last regeneration, minus any rows trimmed since.
+        /// Validated rows loaded by the last regeneration, minus any rows trimmed since; zero after
+        /// clear.
         /// </summary>
         public int totalCoreTagsDisplayed;
         /// <summary>
@@ -142,7 +143,7 @@ namespace Belbeza.ViewModels
         }
 
         /// <summary>
-        /// The database is emptied first, then the list and active count under the lock; the
+        /// The database is emptied first, then the list and both counts under the lock; the
         /// core-line server is also cleared, but only when App.TestingMode is set.
         /// </summary>
         public void clear()
@@ -154,6 +155,7 @@ namespace Belbeza.ViewModels
                 // clear UI
                 tagDataList.Clear();
                 totalActiveTags = 0;
+                totalCoreTagsDisplayed = 0;
             }
 
             // clear core server only in test mode
@@ -215,9 +217,9 @@ namespace Belbeza.ViewModels
         }
 
         /// <summary>
-        /// Status-3 rows are refused and false is returned. Otherwise every row after the deleted
-        /// one has its QueueOrder lowered by one in memory, keeping the numbering gap-free; for
-        /// example, deleting order 4 from 4, 5, 6 leaves 4, 5.
+        /// Status-3 rows and rows no longer listed are refused and false is returned. Otherwise
+        /// every row after the deleted one has its QueueOrder lowered by one in memory, keeping the
+        /// numbering gap-free; for example, deleting order 4 from 4, 5, 6 leaves 4, 5.
         /// </summary>
         public bool deleteTag(CoreTagData tagData)
         {
@@ -229,6 +231,10 @@ namespace Belbeza.ViewModels
             lock (_lockObject)
             {
                 int tagIndex = findIndexOfTagDataById(tagData.Id);
+                if (tagIndex < 0)
+                {
+                    return false;
+                }
                 // update queue order
                 for (int i = tagIndex + 1; i < tagDataList.Count; i++)
                 {

@@ -36,9 +36,10 @@ namespace Belbeza.ViewModels
         public void startFetching()
         {
             _cts = new System.Threading.CancellationTokenSource();
+            System.Threading.CancellationToken token = _cts.Token;
             _backgroundTask = System.Threading.Tasks.Task.Run(async () =>
             {
-                while (!_cts.Token.IsCancellationRequested)
+                while (!token.IsCancellationRequested)
                 {
                     ScanTagPage.showTagsReadCounter("wakeup");
 
@@ -47,9 +48,9 @@ namespace Belbeza.ViewModels
                     // A round starts about 3 seconds after the previous one ends, so rounds never
                     // overlap. Cancelling during the wait ends the delay with a cancellation
                     // exception, which ends the loop.
-                    await Task.Delay(TimeSpan.FromSeconds(3), _cts.Token);
+                    await Task.Delay(TimeSpan.FromSeconds(3), token);
                 }
-            }, _cts.Token);
+            }, token);
         }
 
         public void stopFetching()

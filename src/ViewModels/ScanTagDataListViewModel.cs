@@ -183,9 +183,12 @@ namespace Belbeza.ViewModels
                 // when generateMatchedTagDataList rebuilds the list with a different filter.
                 if( newScannedBale.matchFilter(ScanTagFilterPage.tagIdPattern, ScanTagFilterPage.prefixCode))
                 {
-                    tagDataList.Add( newScannedBale );
-                    // Counts only listed tags, not every stored one.
-                    totalTags++;
+                    lock ( _lockObject )
+                    {
+                        tagDataList.Add( newScannedBale );
+                        // Counts only listed tags, not every stored one.
+                        totalTags++;
+                    }
                 }
             }
 

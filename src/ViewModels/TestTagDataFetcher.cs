@@ -35,19 +35,20 @@ namespace Belbeza.ViewModels
         public void startFetching()
         {
             _cts                            = new CancellationTokenSource();
+            CancellationToken token         = _cts.Token;
 
             _backgroundTask                 = Task.Run( async () =>
                                                 {
-                                                    while (!_cts.Token.IsCancellationRequested)
+                                                    while (!token.IsCancellationRequested)
                                                     {
                                                         sendQueuedTagsToServer();
                                                         retrieveSentTagsStatusFromServer();
 
                                                         // Cancelling during the delay ends the task as
                                                         // cancelled instead of running one more upload.
-                                                        await Task.Delay( TimeSpan.FromSeconds( 3 ) , _cts.Token );
+                                                        await Task.Delay( TimeSpan.FromSeconds( 3 ) , token );
                                                     }
-                                                } , _cts.Token );
+                                                } , token );
         }
 
         public void stopFetching()
@@ -80,9 +81,9 @@ namespace Belbeza.ViewModels
 
                 var baleDataList            = result as JArray;
 
-                // Loading and default selection run on this worker thread; only the list view
-                // refresh is marshalled to the main thread.
-                viewModel.addServerReturnedTagDataList( baleDataList );
+                // The records are listed on the main thread, which the shown list needs; the default
+                // selection runs on this worker thread.
+                await MainThread.InvokeOnMainThreadAsync( () => viewModel.addServerReturnedTagDataList( baleDataList ) );
                 viewModel.setDefaultSelectedTag();
 
                 MainThread.BeginInvokeOnMainThread( () =>
@@ -116,7 +117,7 @@ namespace Belbeza.ViewModels
 
                 var baleDataList            = result as JArray;
 
-                viewModel.addServerReturnedTagDataList( baleDataList );
+                await MainThread.InvokeOnMainThreadAsync( () => viewModel.addServerReturnedTagDataList( baleDataList ) );
                 viewModel.setDefaultSelectedTag();
 
                 MainThread.BeginInvokeOnMainThread( () =>

@@ -67,7 +67,7 @@ public partial class CoreTagFilterPage : ContentPage
         }
         Preferences.Set("rfidCoreFilterTagId", tagIdPattern);
         int index = cbxPrefixList.SelectedIndex;
-        if (index == 0)
+        if (index <= 0)
         {
             prefixCode = "";
         }

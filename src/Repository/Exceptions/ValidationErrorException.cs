@@ -23,7 +23,7 @@ namespace Belbeza.Repository.Exceptions
         {
             if (errors != null && errors.errors != null)
             {
-                this.errors = this.errors.Union(errors.errors).ToDictionary(k => k.Key, v => v.Value);
+                this.errors = this.errors.UnionBy(errors.errors, k => k.Key).ToDictionary(k => k.Key, v => v.Value);
             }
         }
 
