@@ -165,9 +165,13 @@ namespace Belbeza.Tests
             return (HomePage)Page;
         }
 
-        /// <summary>Goes back to Home while the page's fetch loop waits for the database in a round, then taps the tile again.</summary>
-        public static T ReopenMidRound<T>(string homeHandler) where T : Page
+        /// <summary>
+        /// Goes back to Home while the page's fetch loop waits for the database in a round, taps the tile again and
+        /// waits until that first loop has ended.
+        /// </summary>
+        public static T ReopenMidRound<T>(string homeHandler, object viewModel) where T : Page
         {
+            Task loop = Get<Task>(Get<object>(viewModel, "dataFetcher"), "_backgroundTask");
             object dbLock = typeof(Belbeza.Utils.TagDatabase).GetField("dbLock", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
             lock (dbLock)
             {
@@ -176,6 +180,7 @@ namespace Belbeza.Tests
                 Call(Page, homeHandler);
                 Until(() => Page is T);
             }
+            Until(() => loop.IsCompleted, 10);
             return (T)Page;
         }
 

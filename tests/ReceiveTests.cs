@@ -1,6 +1,5 @@
 using Belbeza.Models;
 using Belbeza.Utils;
-using Belbeza.ViewModels;
 using Belbeza.Views;
 using Xunit;
 
@@ -49,9 +48,7 @@ namespace Belbeza.Tests
             Assert.Equal(RfidTagPrefix.defaultRfidTagPrefix.Code + "000906", row("B1001-06").bd_ebid);
 
             // Left and opened again while a fetch round waits: the first page's loop ends.
-            Task loop = Phone.Get<Task>(Phone.Get<TestTagDataFetcher>(TestTagPage.viewModel, "dataFetcher"), "_backgroundTask");
-            page = Phone.ReopenMidRound<TestTagPage>("btnReceive_Tapped");
-            Phone.Until(() => loop.IsCompleted, 10);
+            page = Phone.ReopenMidRound<TestTagPage>("btnReceive_Tapped", TestTagPage.viewModel);
 
             Phone.Run(() => Phone.Get<Switch>(page, "chkConfirmQueue").IsToggled = false);
             Phone.Call(page, "btnQueueTagList_Clicked");

@@ -2,7 +2,6 @@ using Belbeza.Models;
 using Belbeza.Repositories;
 using Belbeza.Repository.Sql;
 using Belbeza.Utils;
-using Belbeza.ViewModels;
 using Belbeza.Views;
 using Microsoft.EntityFrameworkCore;
 using Newtonsoft.Json.Linq;
@@ -78,9 +77,7 @@ namespace Belbeza.Tests
             Phone.Until(() => Phone.Get<Label>(page, "labTitle").Text.StartsWith("2 tags 1 verified"));
 
             // Left and opened again while a fetch round waits: the first page's loop ends.
-            Task loop = Phone.Get<Task>(Phone.Get<ScanTagDataFetcher>(ScanTagPage.viewModel, "dataFetcher"), "_backgroundTask");
-            Phone.ReopenMidRound<ScanTagPage>("btnSearchTag_Tapped");
-            Phone.Until(() => loop.IsCompleted, 10);
+            Phone.ReopenMidRound<ScanTagPage>("btnSearchTag_Tapped", ScanTagPage.viewModel);
 
             Phone.Until(() => ScanTagDataDb.findTagDataByScanCode("E2000002999999").Status == 2);
             Assert.DoesNotContain("E2000002999999", Phone.Run(() => ScanTagDataDb.getNotFetchedTagCodeList()));
