@@ -3,6 +3,7 @@ using Android.App;
 using Android.Content;
 using Android.Content.PM;
 using Android.OS;
+using Android.Widget;
 using Com.Cipherlab.Barcode;
 using Com.Cipherlab.Barcode.Decoder;
 using Com.Cipherlab.Barcode.Decoderparams;
@@ -50,6 +51,7 @@ namespace Belbeza
             }
             catch (Exception ex)
             {
+                Toast.MakeText(this, "Scanner or RFID reader not started: " + ex.Message, ToastLength.Long).Show();
             }
         }
 

@@ -34,7 +34,7 @@ public class RestApiClient : BindableBase
         {
             HttpResponseMessage response = await client.GetAsync(url);
             string resultContent = await response.Content.ReadAsStringAsync();
-            if (String.IsNullOrEmpty(resultContent))
+            if (!response.IsSuccessStatusCode || String.IsNullOrEmpty(resultContent))
             {
                 return null;
             }
@@ -88,14 +88,14 @@ public class RestApiClient : BindableBase
     private string GetUrl(string endPoint, Dictionary<string, string> urlParameters)
     {
         StringBuilder url = new StringBuilder(endPoint);
-        url.AppendFormat("?AuthToken={0}", authToken);
+        url.AppendFormat("?AuthToken={0}", Uri.EscapeDataString(authToken ?? ""));
 
         if (urlParameters == null)
             return url.ToString();
 
         foreach (var requestParameters in urlParameters)
         {
-            url.AppendFormat("&{0}={1}", requestParameters.Key, requestParameters.Value);
+            url.AppendFormat("&{0}={1}", requestParameters.Key, Uri.EscapeDataString(requestParameters.Value ?? ""));
         }
 
         return url.ToString();

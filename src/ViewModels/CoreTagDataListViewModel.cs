@@ -316,30 +316,31 @@ namespace Belbeza.ViewModels
         }
 
         /// <summary>
-        /// Builds the new list outside the lock and swaps it in at the end. The validated load
-        /// limit is minimumCoreTags plus totalExtraCoreTagRequested, so 5 + 3 allows up to 8 rows.
+        /// Builds the new list and swaps it in under the lock, so no update lands on the old list
+        /// meanwhile. The validated load limit is minimumCoreTags plus totalExtraCoreTagRequested,
+        /// so 5 + 3 allows up to 8 rows.
         /// </summary>
         public void generateDisplayTagDataList()
         {
-            // get validated tag data order by queue order desc
-            List <CoreTagData> validatedCoredTagList =
-                CoreTagDataDb.getTagDataListByCoreStatus((int)CoreTagData.CoreStatusEnum.Validated, CoreTagFilterPage.minimumCoreTags + totalExtraCoreTagRequested);
-            totalCoreTagsDisplayed = validatedCoredTagList.Count;
-
-            // get not cored tag list order by rfid tag time desc
-            List <CoreTagData> notCoredTagList = CoreTagDataDb.getNotCoredTagDataList();
-            totalActiveTags = notCoredTagList.Count;
-
-
-            // order by queue order
-            ObservableCollection<CoreTagData> newUiTagList = new ObservableCollection<CoreTagData>();
-            // Validated rows come back in descending queue order and are added reversed, so the
-            // list runs ascending; not-cored rows follow in the order returned.
-            addDbTagListToUiTagList(newUiTagList, validatedCoredTagList, false);
-            addDbTagListToUiTagList(newUiTagList, notCoredTagList, true);
-
             lock (_lockObject)
             {
+                // get validated tag data order by queue order desc
+                List <CoreTagData> validatedCoredTagList =
+                    CoreTagDataDb.getTagDataListByCoreStatus((int)CoreTagData.CoreStatusEnum.Validated, CoreTagFilterPage.minimumCoreTags + totalExtraCoreTagRequested);
+                totalCoreTagsDisplayed = validatedCoredTagList.Count;
+
+                // get not cored tag list order by rfid tag time desc
+                List <CoreTagData> notCoredTagList = CoreTagDataDb.getNotCoredTagDataList();
+                totalActiveTags = notCoredTagList.Count;
+
+
+                // order by queue order
+                ObservableCollection<CoreTagData> newUiTagList = new ObservableCollection<CoreTagData>();
+                // Validated rows come back in descending queue order and are added reversed, so the
+                // list runs ascending; not-cored rows follow in the order returned.
+                addDbTagListToUiTagList(newUiTagList, validatedCoredTagList, false);
+                addDbTagListToUiTagList(newUiTagList, notCoredTagList, true);
+
                 tagDataList = newUiTagList;
             }
 

@@ -45,6 +45,16 @@ public partial class CoreTagPage : ContentPage, BarcodeScanningDeviceListener, R
         return false;
     }
 
+    protected override void OnDisappearing()
+    {
+        base.OnDisappearing();
+        // A modal page on top only covers this page; any other way out leaves it.
+        if (Navigation.ModalStack.Count == 0)
+        {
+            viewModel.stopFetchingData();
+        }
+    }
+
     private async void btnQueueTagList_Clicked(object sender, EventArgs e)
     {
         if (viewModel.totalActiveTags < 1)

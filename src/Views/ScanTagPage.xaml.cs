@@ -57,6 +57,16 @@ namespace Belbeza.Views
             return false;
         }
 
+        protected override void OnDisappearing()
+        {
+            base.OnDisappearing();
+            // A modal page on top only covers this page; any other way out leaves it.
+            if (Navigation.ModalStack.Count == 0)
+            {
+                viewModel.stopFetchingData();
+            }
+        }
+
         async void btnViewTag_Clicked(object sender, System.EventArgs e)
         {
             if (viewModel.SelectedTagData == null) return;

@@ -55,6 +55,12 @@ namespace Belbeza.Views
             return false;
         }
 
+        protected override void OnDisappearing()
+        {
+            base.OnDisappearing();
+            viewModel.stopFetchingData();
+        }
+
         // Barcode Callback
         public void OnBarcodeScan(string barcode)
         {

@@ -1,5 +1,5 @@
 // Stand-in for the Android API that the app calls (Mono.Android on a phone): activities, the application
-// context, broadcasts, intents, the main thread and the device's Android id. Only the members the app uses.
+// context, broadcasts, intents, the main thread, toasts and the device's Android id. Only the members the app uses.
 using System.Collections.Concurrent;
 using Android.Content;
 using Android.Runtime;
@@ -225,6 +225,26 @@ namespace Android.Provider
                 return File.ReadAllText(file);
             }
         }
+    }
+}
+
+namespace Android.Widget
+{
+    public enum ToastLength { Short, Long }
+
+    /// <summary>A short message to the user; the stand-in writes it to the console.</summary>
+    public class Toast
+    {
+        private readonly string text;
+
+        private Toast(string text)
+        {
+            this.text = text;
+        }
+
+        public static Toast MakeText(Context context, string text, ToastLength duration) => new Toast(text);
+
+        public void Show() => Console.WriteLine(text);
     }
 }
 

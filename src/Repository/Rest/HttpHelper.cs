@@ -64,14 +64,14 @@ namespace Belbeza.Repository.Rest
         private string GetUrl(string endPoint, Dictionary<string, string> urlParameters)
         {
             StringBuilder url = new StringBuilder(endPoint);
-            url.AppendFormat("?AuthToken={0}", _authToken);
+            url.AppendFormat("?AuthToken={0}", Uri.EscapeDataString(_authToken ?? ""));
 
             if (urlParameters == null)
                 return url.ToString();
 
             foreach (var requestParameters in urlParameters)
             {
-                url.AppendFormat("&{0}={1}", requestParameters.Key, requestParameters.Value);
+                url.AppendFormat("&{0}={1}", requestParameters.Key, Uri.EscapeDataString(requestParameters.Value ?? ""));
             }
 
             return url.ToString();
