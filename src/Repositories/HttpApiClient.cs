@@ -124,10 +124,10 @@ namespace Belbeza.Repositories
             var param = new Dictionary<string, string>();
             if (key != null)
             {
-                param.Add(key, value ?? "");
+                param.Add(key, value);
             }
-            param.Add("databaseId", databaseId ?? "");
-            param.Add("hardwardID", hardwareId ?? "");
+            param.Add("databaseId", databaseId);
+            param.Add("hardwardID", hardwareId);
             return param;
         }
 
