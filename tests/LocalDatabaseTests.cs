@@ -93,13 +93,13 @@ namespace Belbeza.Tests
         {
             ScanTagPage scan = Phone.Open<ScanTagPage>("btnSearchTag_Tapped");
             Phone.Rfid("E2000001000103", -50);
-            Phone.Until(() => ScanTagPage.viewModel.TagDataList.Any(t => t.ScanCode == "E2000001000103" && t.Status == 1));
+            Phone.Until(() => ScanTagPage.viewModel.TagDataList.Any(t => t.ScanCode == "E2000001000103" && t.Status == ScanTagData.Status_Valid));
             ScanTagData row = Listed().First(t => t.ScanCode == "E2000001000103");
             DetailsOf<ScanTagDetailsPage>(() => Phone.Call(scan, "ItemSwipeViewFocusItem_Invoked", Phone.Run(() => new SwipeItem { BindingContext = row })));
 
             CoreTagPage core = Phone.Open<CoreTagPage>("btnCoreCapture_Tapped");
             Phone.Rfid("E2000001000103", -50);
-            Phone.Until(() => CoreTagPage.viewModel.TagDataList.Any(t => t.ScanCode == "E2000001000103" && t.Status == 1));
+            Phone.Until(() => CoreTagPage.viewModel.TagDataList.Any(t => t.ScanCode == "E2000001000103" && t.Status == CoreTagData.Status_Valid));
             CoreTagData coreRow = Phone.Run(() => CoreTagPage.viewModel.TagDataList.First(t => t.ScanCode == "E2000001000103"));
             DetailsOf<CoreTagDetailsPage>(() => Phone.Call(core, "btnViewImageButton_Clicked", Phone.Run(() => new Button { BindingContext = coreRow })));
         }

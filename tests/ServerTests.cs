@@ -70,7 +70,7 @@ namespace Belbeza.Tests
             Phone.Rfid("E2000001000101", -40);
             Phone.Rfid("E2000002999999", -40);
 
-            Phone.Until(() => ScanTagPage.viewModel.TagDataList.Any(t => t.ScanCode == "E2000001000101" && t.Status == 1));
+            Phone.Until(() => ScanTagPage.viewModel.TagDataList.Any(t => t.ScanCode == "E2000001000101" && t.Status == ScanTagData.Status_Valid));
             ScanTagData known = Phone.Run(() => ScanTagPage.viewModel.TagDataList.First(t => t.ScanCode == "E2000001000101"));
             Assert.Equal("B1001-01", known.bd_no);
             Assert.Equal("Merino wool 19 micron", known.bh_descp);
@@ -79,7 +79,7 @@ namespace Belbeza.Tests
             // Left and opened again while a fetch round waits: the first page's loop ends.
             Phone.ReopenMidRound<ScanTagPage>("btnSearchTag_Tapped", ScanTagPage.viewModel);
 
-            Phone.Until(() => ScanTagDataDb.findTagDataByScanCode("E2000002999999").Status == 2);
+            Phone.Until(() => ScanTagDataDb.findTagDataByScanCode("E2000002999999").Status == ScanTagData.Status_Invalid);
             Assert.DoesNotContain("E2000002999999", Phone.Run(() => ScanTagDataDb.getNotFetchedTagCodeList()));
         }
 

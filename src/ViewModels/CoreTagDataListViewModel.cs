@@ -125,7 +125,7 @@ namespace Belbeza.ViewModels
                 {
                     // Only status-0 rows may be auto-queued; rows in any other state just get
                     // their RSSI refreshed.
-                    if (existTagData.CoreStatus == 0)
+                    if (existTagData.CoreStatus == (int)CoreTagData.CoreStatusEnum.NotStartedYet)
                     {
                         // update tag status
                         existTagData.RfidTagRssi = rssi;
@@ -207,10 +207,10 @@ namespace Belbeza.ViewModels
             {
                 foreach(CoreTagData tagData in tagDataList)
                 {
-                    if(tagData.CoreStatus == 0)
+                    if(tagData.CoreStatus == (int)CoreTagData.CoreStatusEnum.NotStartedYet)
                     {
                         tagData.QueueTime = curTime;
-                        tagData.CoreStatus = 1;
+                        tagData.CoreStatus = (int)CoreTagData.CoreStatusEnum.Queued;
                     }
                 }
             }
@@ -223,7 +223,7 @@ namespace Belbeza.ViewModels
         /// </summary>
         public bool deleteTag(CoreTagData tagData)
         {
-            if(3 == tagData.CoreStatus)
+            if((int)CoreTagData.CoreStatusEnum.Validated == tagData.CoreStatus)
             {
                 // can't delete cored tag;
                 return false;

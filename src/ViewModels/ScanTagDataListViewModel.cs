@@ -232,7 +232,7 @@ namespace Belbeza.ViewModels
             {
                 uiTagList.Add(bd);
 
-                if ( bd.Status == 1 )
+                if ( bd.Status == ScanTagData.Status_Valid )
                 {
                     validCount++;
                 }

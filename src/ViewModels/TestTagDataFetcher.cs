@@ -134,7 +134,7 @@ namespace Belbeza.ViewModels
         /// </summary>
         private void sendQueuedTagsToServer()
         {
-            var list                        = TestTagDataDb.getTagDataListByStatus(2);
+            var list                        = TestTagDataDb.getTagDataListByStatus(TestTagData.TestStatus_Queued);
 
             if(list.Count == 0 )
             {
@@ -172,7 +172,7 @@ namespace Belbeza.ViewModels
         /// </summary>
         private void retrieveSentTagsStatusFromServer()
         {
-            var list                        = TestTagDataDb.getTagDataListByStatus(3);
+            var list                        = TestTagDataDb.getTagDataListByStatus(TestTagData.TestStatus_Sent);
 
             if (list.Count == 0)
             {

@@ -289,11 +289,11 @@ namespace Belbeza.ViewModels
         /// </summary>
         private void queueOneTag(TestTagData tag)
         {
-            TestTagDataDb.updateStatusJsonDataById( tag.Id , 2  , tag.JsonData );
+            TestTagDataDb.updateStatusJsonDataById( tag.Id , TestTagData.TestStatus_Queued , tag.JsonData );
 
             lock ( _lockObject )
             {
-                tag.Status                          = 2;
+                tag.Status                          = TestTagData.TestStatus_Queued;
             }
         }
 
@@ -313,7 +313,7 @@ namespace Belbeza.ViewModels
 
                     if ( one != null )
                     {
-                        one.Status = 2;
+                        one.Status = TestTagData.TestStatus_Queued;
                     }
                 }
             }
@@ -360,10 +360,10 @@ namespace Belbeza.ViewModels
                     return;
                 }
 
-                if ( 2 == one.Status)
+                if ( TestTagData.TestStatus_Queued == one.Status)
                 {
-                    TestTagDataDb.updateStatusById( id , 3 );
-                    one.Status                          = 3;
+                    TestTagDataDb.updateStatusById( id , TestTagData.TestStatus_Sent );
+                    one.Status                          = TestTagData.TestStatus_Sent;
                 }
             }
         }
@@ -383,10 +383,10 @@ namespace Belbeza.ViewModels
                     return false;
                 }
 
-                if ( 4 != one.Status )
+                if ( TestTagData.TestStatus_Cored != one.Status )
                 {
-                    TestTagDataDb.updateStatusById( id , 4 );
-                    one.Status                          = 4;
+                    TestTagDataDb.updateStatusById( id , TestTagData.TestStatus_Cored );
+                    one.Status                          = TestTagData.TestStatus_Cored;
 
                     return true;
                 }
@@ -462,7 +462,7 @@ namespace Belbeza.ViewModels
             {
                 var bd                              = TagDataList[i];
 
-                if(bd.Status == 0)
+                if(bd.Status == TestTagData.TestStatus_NotPaired)
                 {
                     return bd;
                 }
