@@ -8,8 +8,7 @@ namespace Belbeza
     {
         public string GetDeviceID()
         {
-            string android_id = Settings.Secure.GetString(Application.Context.ContentResolver, Settings.Secure.AndroidId);
-            return android_id;
+            return Settings.Secure.GetString(Application.Context.ContentResolver, Settings.Secure.AndroidId);
         }
     }
 }

@@ -137,9 +137,6 @@ namespace Belbeza
                 }
                 else if (intent.Action == "com.cipherlab.rfidservice.SERVICE_CONNECTED")
                 {
-                    string SName = intent.GetStringExtra("PackageName");
-                    string SVersion1 = rfidRM.ServiceVersion;
-                    string SVersion2 = rfidRM.APIVersion;
                     NotificationParams param = new NotificationParams();
                     rfidRM.GetNotification(param);
                 }

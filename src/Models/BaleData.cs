@@ -438,8 +438,7 @@ namespace Belbeza.Models
             tagIdPattern = tagIdPattern.Substring(1);
             if (tagIdPattern.EndsWith("*"))
             {
-                int len = tagIdPattern.Length;
-                tagIdPattern = tagIdPattern.Substring(0, len - 1);
+                tagIdPattern = tagIdPattern.Substring(0, tagIdPattern.Length - 1);
                 return tagId.Contains(tagIdPattern);
             }
 

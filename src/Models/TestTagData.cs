@@ -314,8 +314,7 @@ namespace Belbeza.Models
             {
                 rssiInt = -20;
             }
-            int distance = (rssiInt + 80) * 20 / 6;
-            return distance;
+            return (rssiInt + 80) * 20 / 6;
         }
     }
 }

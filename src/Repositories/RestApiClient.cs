@@ -67,7 +67,6 @@ public class RestApiClient : BindableBase
         using (var client = BaseClient())
         {
             var response = await client.GetAsync(url);
-            var statusCode = response.StatusCode;
             var resultContent = await response.Content.ReadAsStringAsync();
             return resultContent;
         }
@@ -78,7 +77,6 @@ public class RestApiClient : BindableBase
         using (var client = BaseClient())
         {
             var response = await client.PostAsync(url, new JsonStringContent(bodyObject));
-            var statusCode = response.StatusCode;
 
             var resultContent = await response.Content.ReadAsStringAsync();
             return resultContent;

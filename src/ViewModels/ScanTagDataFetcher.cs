@@ -101,9 +101,8 @@ namespace Belbeza.ViewModels
             // Any response other than a JSON array yields an empty dictionary and no database
             // changes.
             object output = HttpApiClient.getBaleDataByTagIdList(notFetchedTagList).GetAwaiter().GetResult();
-            if (output is JArray)
+            if (output is JArray tagArray)
             {
-                JArray tagArray = (JArray)output;
                 int nTags = Tools.countArray(tagArray);
                 for (int i = 0; i < nTags; ++i)
                 {

@@ -285,8 +285,7 @@ namespace Belbeza.ViewModels
 
                     if ( index >= 0 )
                     {
-                        var findOne             = tagDataList[index];
-                        bd.RfidTagRssi          = findOne.RfidTagRssi;
+                        bd.RfidTagRssi          = tagDataList[index].RfidTagRssi;
                         
                         
                         tagDataList[index]      = bd;

@@ -74,12 +74,10 @@ namespace Belbeza.ViewModels
 
                 // Any reply that is not a JSON array leaves the cleared list empty and the page
                 // unrefreshed.
-                if(result is not JArray)
+                if(result is not JArray baleDataList)
                 {
                     return;
                 }
-
-                var baleDataList            = result as JArray;
 
                 // The records are listed on the main thread, which the shown list needs; the default
                 // selection runs on this worker thread.
@@ -110,12 +108,10 @@ namespace Belbeza.ViewModels
             {
                 var result                  = HttpApiClient.getBaleDataByPurchaseAccount( pacc );
 
-                if ( result is not JArray )
+                if ( result is not JArray baleDataList )
                 {
                     return;
                 }
-
-                var baleDataList            = result as JArray;
 
                 await MainThread.InvokeOnMainThreadAsync( () => viewModel.addServerReturnedTagDataList( baleDataList ) );
                 viewModel.setDefaultSelectedTag();
@@ -145,18 +141,17 @@ namespace Belbeza.ViewModels
 
             var result                      = HttpApiClient.sendTagDataListToCoreLineServer( list );
 
-            if(result is not JArray)
+            if(result is not JArray array)
             {
                 return;
             }
 
-            var array                       = result as JArray;
             int count                       = array.Count;
 
             for( int i = 0; i < count; i++)
             {
                 // Unknown sequences are skipped, because only tags in this batch can match.
-                int sequence                = (int)(array[i] as JObject)["sequence"];
+                int sequence                = (int)array[i]["sequence"];
                 var tagData                 = findTagDataById(list , sequence)  ;
 
                 if(tagData != null)
@@ -181,19 +176,18 @@ namespace Belbeza.ViewModels
 
             var result                      = HttpApiClient.retrieveTagStatusFromCoreLineServer( list );
 
-            if ( result is not JArray )
+            if ( result is not JArray array )
             {
                 return;
             }
 
-            var array                       = result as JArray;
             int count                       = array.Count;
 
             bool UiNeedsRefresh             = false  ;
 
             for ( int i = 0; i < count; i++ )
             {
-                var json                    = (array[i] as JObject)        ;
+                var json                    = array[i];
                 int sequence                = (int)json["sequence"];
                 var tagData                 = findTagDataById( list , sequence );
 

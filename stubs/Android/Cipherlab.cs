@@ -53,16 +53,12 @@ namespace Com.Cipherlab.Rfidapi
 {
     public class RfidManager
     {
-        public string ServiceVersion => "stand-in";
-
-        public string APIVersion => "stand-in";
-
         /// <summary>The Tx power level last applied to the reader.</summary>
         public int TxPower { get; private set; }
 
         public static RfidManager InitInstance(Context context)
         {
-            context.SendBroadcast(new Intent("com.cipherlab.rfidservice.SERVICE_CONNECTED").PutExtra("PackageName", "com.cipherlab.rfidservice"));
+            context.SendBroadcast(new Intent("com.cipherlab.rfidservice.SERVICE_CONNECTED"));
             return new RfidManager();
         }
 

@@ -1,5 +1,4 @@
 using Newtonsoft.Json;
-using System.Net;
 using System.Net.Http;
 using System.Text;
 
@@ -43,7 +42,6 @@ namespace Belbeza.Repository.Rest
             using (HttpClient client = BaseClient())
             {
                 HttpResponseMessage response = await client.GetAsync(url);
-                HttpStatusCode statusCode = response.StatusCode;
                 string resultContent = await response.Content.ReadAsStringAsync();
                 return resultContent;
             }
@@ -54,7 +52,6 @@ namespace Belbeza.Repository.Rest
             using (HttpClient client = BaseClient())
             {
                 HttpResponseMessage response = await client.PostAsync(url, new JsonStringContent(bodyObject));
-                HttpStatusCode statusCode = response.StatusCode;
 
                 string resultContent = await response.Content.ReadAsStringAsync();
                 return resultContent;
