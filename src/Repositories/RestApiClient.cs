@@ -101,13 +101,13 @@ public class RestApiClient : BindableBase
 
     private HttpClient BaseClient()
     {
-        HttpClient Cl = new HttpClient();
+        HttpClient client = new HttpClient();
         if (isTestMode)
-            Cl.BaseAddress = new Uri(Preferences.Default.Get("serverUrl", "http://192.168.31.132:45469/"));
+            client.BaseAddress = new Uri(Preferences.Default.Get("serverUrl", "http://192.168.31.132:45469/"));
         else
-            Cl.BaseAddress = new Uri("https://go.example/");
+            client.BaseAddress = new Uri("https://go.example/");
 
-        return Cl;
+        return client;
     }
 
     private class JsonStringContent : StringContent

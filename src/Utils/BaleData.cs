@@ -58,9 +58,9 @@ namespace Belbeza.Utils
             this.isValid = true;
         }
 
-        public BaleData(string tagId0, string errorMessage)
+        public BaleData(string tagId, string errorMessage)
         {
-            this.tagId = tagId0;
+            this.tagId = tagId;
 
             this.isValid = false;
             this.error = errorMessage;

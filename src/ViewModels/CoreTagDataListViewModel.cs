@@ -408,14 +408,14 @@ namespace Belbeza.ViewModels
         }
 
         /// <summary>
-        /// With asending false the source list is walked from its end.
+        /// With ascending false the source list is walked from its end.
         /// </summary>
         private void addDbTagListToUiTagList(ObservableCollection<CoreTagData> uiTagList, 
-            List<CoreTagData> dbTagList, bool asending)
+            List<CoreTagData> dbTagList, bool ascending)
         {
             int nDbTags = dbTagList.Count;
             for (int i = 0; i < nDbTags; i++) {
-                CoreTagData dbTagData = asending ? dbTagList[i] : dbTagList[nDbTags - 1 - i];
+                CoreTagData dbTagData = ascending ? dbTagList[i] : dbTagList[nDbTags - 1 - i];
                 // get the rfid tag rssi from tagDataList
                 dbTagData.RfidTagRssi = findRfidRssiOfTagDataById(dbTagData.Id);
                 uiTagList.Add(dbTagData);

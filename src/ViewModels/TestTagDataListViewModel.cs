@@ -54,7 +54,7 @@ namespace Belbeza.ViewModels
             dataFetcher.searchTagsByInternalReferenceNumberFromServer( irn, dir );
         }
 
-        public void serchTagDataByPurchaseAccount( string pacc, TestTagDataListViewDir dir )
+        public void searchTagDataByPurchaseAccount( string pacc, TestTagDataListViewDir dir )
         {
             dataFetcher.searchTagsByPurchaseAccountFromServer( pacc , dir );
         }

@@ -102,7 +102,7 @@ namespace Belbeza.Views
             if (Tools.isEmpty(text)) return;
 
             dir.searchByPaccText = text;
-            viewModel.serchTagDataByPurchaseAccount(text, dir);
+            viewModel.searchTagDataByPurchaseAccount(text, dir);
         }
 
         void chkAutoQueue_Toggled(object sender, ToggledEventArgs e)
