@@ -132,7 +132,7 @@ namespace Belbeza.Models
         {
             TagId = "";
             Prefix = "";
-            JsonObj = new JObject(); ;
+            JsonObj = new JObject();
             JsonData = JsonObj.ToString();
             this.Status = TestStatus_NotPaired;
         }

@@ -125,7 +125,6 @@ namespace Belbeza.ViewModels
                     return v;
                 }
             }
-            ;
 
             return null;
         }
@@ -145,7 +144,6 @@ namespace Belbeza.ViewModels
                     return i;
                 }
             }
-            ;
 
             return -1;
         }
@@ -294,7 +292,6 @@ namespace Belbeza.ViewModels
                         totalValidTags++;
                     }
                 }
-                ;
             }
 
             // The message carries how many records the server returned, whether or not they

@@ -467,7 +467,6 @@ namespace Belbeza.ViewModels
                     return bd;
                 }
             }
-            ;
 
             return null;
         }
@@ -492,7 +491,6 @@ namespace Belbeza.ViewModels
                         return bd;
                     }
                 }
-                ;
             }
             else
             {
@@ -503,7 +501,6 @@ namespace Belbeza.ViewModels
                         return bd;
                     }
                 }
-                ;
             }
 
             return null;
@@ -544,7 +541,6 @@ namespace Belbeza.ViewModels
                         return bd.RfidTagRssi;
                     }
                 }
-                ;
             }
 
             return -100;

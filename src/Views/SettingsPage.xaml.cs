@@ -18,7 +18,7 @@ public partial class SettingsPage : ContentPage
         int idx = Tools.findIndexOfKeyInList(HttpApiClient.databaseId, HttpApiClient.databaseList);
         if (idx >= 0) { 
             cbxDatabase.SelectedIndex = idx;
-        };        
+        }
 
 
         //Prefix
